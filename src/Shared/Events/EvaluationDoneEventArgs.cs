@@ -1,0 +1,4 @@
+namespace audiotools
+{
+    public delegate void EvaluationDoneEventHandler(object sender, EvaluationDoneEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace audiotools
+{
+    public delegate void RenderingDoneEventHandler(object sender, RenderingDoneEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace audiotools
+{
+    public delegate void SamplesReadyEventHandler(object sender, SamplesReadyEventArgs e);
+}
