@@ -24,7 +24,7 @@ namespace audiotools
 			if (previousBuffer == null)
 			{
 				previousBuffer = Allocator.CreateBuffer(buffer.Length * 2);
-				Array.Copy(buffer, previousBuffer, buffer.Length);
+				Array.Copy(buffer, 0, previousBuffer, buffer.Length, buffer.Length);
 				return buffer;
 			}
 			else if (previousBuffer.Length != (buffer.Length * 2))
@@ -32,7 +32,7 @@ namespace audiotools
 				if (previousBuffer != null)
 					Allocator.ReclaimBuffer(previousBuffer);
 				previousBuffer = Allocator.CreateBuffer(buffer.Length * 2);
-				Array.Copy(buffer, previousBuffer, buffer.Length);
+				Array.Copy(buffer, 0, previousBuffer, buffer.Length, buffer.Length);
 				return buffer;
 			}
 			else
@@ -60,7 +60,7 @@ namespace audiotools
 				next = buffer[i + 1];
 
 				output[i] = (cur < next) ? ((prev < cur) ? cur : (prev < next) ? prev : next) :
-					((cur < prev) ? cur : (prev < next) ? prev : next);
+					((cur < prev) ? cur : (prev < next) ? next : prev);
 			}
 			if (buffer.Length > 0)
 			{
@@ -82,7 +82,7 @@ namespace audiotools
 				next = buffer[i + 1];
 
 				output[i] = (cur < next) ? ((prev < cur) ? cur : (prev < next) ? prev : next) :
-					((cur < prev) ? cur : (prev < next) ? prev : next);
+					((cur < prev) ? cur : (prev < next) ? next : prev);
 			}
 			if (buffer.Length > 0)
 			{

@@ -91,7 +91,7 @@ namespace audiotools
 				output[i] = (cur < next) ? ((prev < cur) ? cur :
 					(prev < next) ? prev : next) :
 					((cur < prev) ? cur : (prev < next) ?
-					prev : next);
+					next : prev);
 			}
 
 			output[0] = buffer[0];

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Resources;
 using System.Windows.Media.Imaging;
 
 namespace audiotools

@@ -5,6 +5,6 @@ using Microsoft.Xna.Framework;
 namespace audiotools {
     public static class RuntimeValues {
         public static bool Windowing = false;
-        public static Normalization Normalizer = Normalization.None;
+        public static Normalization Normalizer = null;
     }
 }

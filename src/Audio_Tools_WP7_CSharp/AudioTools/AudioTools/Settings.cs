@@ -3,7 +3,6 @@ using System.IO.IsolatedStorage;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Microsoft.Phone.Shell;
 
 namespace audiotools {
     public static class Settings {

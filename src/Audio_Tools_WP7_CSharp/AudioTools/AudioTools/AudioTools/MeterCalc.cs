@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework;
 using System.ComponentModel;

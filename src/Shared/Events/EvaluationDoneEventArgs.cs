@@ -1,4 +1,0 @@
-namespace audiotools
-{
-    public delegate void EvaluationDoneEventHandler(object sender, EvaluationDoneEventArgs e);
-}

@@ -1,4 +1,0 @@
-namespace audiotools
-{
-    public delegate void RenderingDoneEventHandler(object sender, RenderingDoneEventArgs e);
-}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace audiotools.tests
+{
+    public class ProcessorTests
+    {
+        [Fact]
+        public void MicrophoneThroughProcessorDrivesTheMeters()
+        {
+            Wav.Tone(440, 16384, 3);
+            Processor.Initialize(null, new Pipeline(16000, 100));
+            MeterCalc.Initialize(480);
+            int calls = 0;
+            EvaluationJob job = new EvaluationJob(new MeterCalcEvaluator(), (s, e) => Interlocked.Increment(ref calls));
+            job.Unprocessed = true;
+            job.Visible = true;
+            Processor.AddEvaluationJob(job);
+
+            Processor.Start();
+            Wav.WaitFor(() => calls >= 3);
+            Assert.True(XnaAudioInput.Current.IsRecording);
+            Assert.InRange(MeterCalc.CurrentPeak, 10 * Math.Log10(0.5) - 0.05, 10 * Math.Log10(0.5) + 0.01);
+            Assert.InRange(MeterCalc.CurrentRMS, 10 * Math.Log10(0.5 / Math.Sqrt(2)) - 0.05, 10 * Math.Log10(0.5 / Math.Sqrt(2)) + 0.05);
+
+            Processor.FreezeRendering();
+            Thread.Sleep(150);
+            int frozen = calls;
+            Thread.Sleep(400);
+            Assert.Equal(frozen, calls);
+            Processor.UnfreezeRendering();
+            Wav.WaitFor(() => calls > frozen);
+            Assert.True(calls > frozen);
+
+            Processor.Stop();
+            Assert.False(XnaAudioInput.Current.IsRecording);
+            Assert.Throws<InvalidOperationException>(() => Processor.AddEvaluationJob(job));
+        }
+
+        [Fact]
+        public void SwitchPipelineKeepsRecordingThroughTheNewOne()
+        {
+            Wav.Tone(440, 16384, 2);
+            Processor.Initialize(null, new Pipeline(16000, 100));
+            Processor.Start();
+            Pipeline next = new Pipeline(16000, 100);
+            Normalization normalizer = new Normalization();
+            next.AddSignalProcessor(normalizer);
+
+            Processor.SwitchPipeline(next);
+            Wav.WaitFor(() => normalizer.Amplification > 1);
+
+            Assert.Same(next, Processor.AudioPipeline);
+            Assert.True(XnaAudioInput.Current.IsRecording);
+            Assert.True(normalizer.Amplification > 1);
+            Processor.Stop();
+        }
+
+        [Fact]
+        public void MicrophoneNeedsItsWav()
+        {
+            Environment.SetEnvironmentVariable("AUDIOTOOLS_MICROPHONE", "/nonexistent.wav");
+            Assert.Throws<InvalidOperationException>(() => XnaAudioInput.Current.Start());
+            Wav.Tone(440, 16384, 1, 8000);
+            Assert.Throws<InvalidOperationException>(() => XnaAudioInput.Current.Start());
+            Assert.False(XnaAudioInput.Current.IsRecording);
+        }
+
+        [Fact]
+        public void SilverlightInputHandsOnTheLeftChannel()
+        {
+            Wav.Tone(1000, 8000, 1, 16000, 2);
+            List<double[]> buffers = new List<double[]>();
+            SilverlightAudioInput input = SilverlightAudioInput.Current;
+            input.SamplesReady += (s, e) => { lock (buffers) buffers.Add(e.Buffer); };
+
+            input.Start();
+            Wav.WaitFor(() => buffers.Count >= 2);
+            input.Stop();
+
+            Assert.False(input.IsRecording);
+            Assert.Equal(1600, buffers[1].Length);
+            double[] left = Wav.Sine(1000, 8000, 3200);
+            for (int i = 0; i < 1600; i++)
+                Assert.Equal((short)left[1600 + i], buffers[1][i]);
+        }
+    }
+}
