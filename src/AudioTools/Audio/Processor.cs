@@ -80,6 +80,7 @@ namespace audiotools
 			{
 				autoReset = new AutoResetEvent(true);
 				processingThread = new Thread(ProcessingThread);
+				processingThread.IsBackground = true;
 				processingThread.Start(); 
 			}
 			autoReset.Set();

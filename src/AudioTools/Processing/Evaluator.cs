@@ -20,6 +20,9 @@ namespace audiotools
 	{
 		public sealed override object Evaluate(double[] buffer)
 		{
+			double[] spectrum = FFT.GetFFT(buffer);
+			FFT.FourierToNote(spectrum);
+			Allocator.ReclaimBuffer(spectrum);
 			return null;
 		}
 	}
