@@ -216,6 +216,11 @@ namespace audiotools
             audioPipeline.ClearSignalProcessors(true);
             audioPipeline.ClearSignalProcessors(false);
 
+            if (Settings.GetBool("noisegate"))
+            {
+                audioPipeline.AddSignalProcessor(new Noisegate(64), false, false);
+            }
+
             if (Settings.GetInt("normalization") == 1)
             {
                 RuntimeValues.Normalizer = new Normalization();
@@ -272,6 +277,13 @@ namespace audiotools
             SetupMenuItems();
 
             LookupTables.Initialize();
+            FFT.Initialize(4);
+
+            // XNA's microphone raises BufferReady only while the framework dispatcher is pumped.
+            dispatcherTimer = new DispatcherTimer();
+            dispatcherTimer.Interval = TimeSpan.FromMilliseconds(33);
+            dispatcherTimer.Tick += (sender, e) => Microsoft.Xna.Framework.FrameworkDispatcher.Update();
+            dispatcherTimer.Start();
 
             if(Settings.Get("warningshowed")!="yes"|| Settings.GetInt("internalversion")<internalVersion)
             {
@@ -500,6 +512,11 @@ namespace audiotools
 
         private void setWaveType(object sender, MouseButtonEventArgs e)
         {
+            // just a tap - next wave render mode
+            if (EndTap())
+            {
+                waveRenderer.NextRenderMode();
+            }
         }
 
         private void setMeterLabels()
