@@ -58,8 +58,9 @@ namespace audiotools
 						top = Row(max); bottom = Row(min); break;
 					default:
 						// A line joining each column's peak to the previous one.
-						top = Row(Math.Max(peak, (x == 0) ? peak : previous));
-						bottom = Row(Math.Min(peak, (x == 0) ? peak : previous)); break;
+						double from = (x == 0) ? peak : previous;
+						top = Row(Math.Max(peak, from));
+						bottom = Row(Math.Min(peak, from)); break;
 				}
 				previous = peak;
 				for (int y = top; y <= bottom; y++)
