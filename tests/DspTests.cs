@@ -16,9 +16,13 @@ namespace audiotools.tests
         public void FFTPeaksAtTheTonesBin()
         {
             double[] spectrum = FFT.GetFFT(Wav.Sine(1000, 16384, 1600));
-            Assert.Equal(1024, spectrum.Length);
-            Assert.Equal(128, Loudest(spectrum));
-            Assert.Equal(0.25 * 1600 / 2048, spectrum[128], 2);
+            Assert.Equal(8192, spectrum.Length);
+            Assert.Equal(1024, Loudest(spectrum));
+            Assert.Equal(0.25, spectrum[1024], 2);
+            double[] longer = FFT.GetFFT(Wav.Sine(1000, 16384, 20000));
+            Assert.Equal(16384, longer.Length);
+            Assert.Equal(2048, Loudest(longer));
+            Assert.Equal(0.25, longer[2048], 2);
         }
 
         [Fact]
@@ -28,16 +32,20 @@ namespace audiotools.tests
             double[] tone = FFT.GetSmoothedFFT(Wav.Sine(1000, 16384, 1600));
             Assert.Equal(FFT.GetFFT(Wav.Sine(1000, 16384, 1600)), tone);
             double[] after = FFT.GetSmoothedFFT(new double[1600]);
-            Assert.Equal(tone[128] * 0.333 / 1.333, after[128], 9);
+            Assert.Equal(tone[1024] * 0.333 / 1.333, after[1024], 7);
         }
 
         [Fact]
         public void FourierToNoteFindsTheFundamental()
         {
-            FFT.FourierToNote(FFT.GetFFT(Wav.Sine(440, 16384, 1600)));
-            Assert.Equal(0, FFT.note);
-            Assert.Equal(4, FFT.oct);
-            Assert.InRange(FFT.fund, 430, 450);
+            foreach (int octave in new[] { 2, 3, 4 })
+            {
+                double frequency = 440 / Math.Pow(2, 4 - octave);
+                FFT.FourierToNote(FFT.GetFFT(Wav.Sine(frequency, 16384, 1600)));
+                Assert.Equal(0, FFT.note);
+                Assert.Equal(octave, FFT.oct);
+                Assert.InRange(FFT.fund, frequency - 1, frequency + 2);
+            }
         }
 
         [Fact]

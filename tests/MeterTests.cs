@@ -17,19 +17,24 @@ namespace audiotools.tests
         public void MetersMeasureAKnownSignal()
         {
             MeterCalc.Initialize(480);
-            double[] tone = Wav.Sine(440, 32767, 1600);
+            MeterCalc.ResetMax(MeterType.SPL);
+            double amplitude = 32768 * Math.Pow(10, -12 / 20.0);
+            double[] tone = Wav.Sine(1000, amplitude, 1600);
             double none = SPL(WeightingFilter.None, 0, tone);
-            Assert.InRange(none, 100, 108);
-            Assert.Equal(10 * Math.Log10(32767 / 32768.0), MeterCalc.CurrentPeak, 3);
-            Assert.Equal(10 * Math.Log10(32767 / 32768.0 / Math.Sqrt(2)), MeterCalc.CurrentRMS, 2);
+            Assert.InRange(none, 91, 95);
+            Assert.Equal(-12, MeterCalc.CurrentPeak, 2);
+            Assert.Equal(-15, MeterCalc.CurrentRMS, 1);
             Assert.Equal(none, MeterCalc.MaxSPL);
-
+            Assert.InRange(SPL(WeightingFilter.A, 0, tone), none - 1, none + 1);
             Assert.Equal(none - 10, SPL(WeightingFilter.None, -10, tone), 9);
-            double c = SPL(WeightingFilter.C, 0, tone);
+
+            double[] low = Wav.Sine(100, amplitude, 1600);
+            double lowNone = SPL(WeightingFilter.None, 0, low);
+            double c = SPL(WeightingFilter.C, 0, low);
             Assert.Equal("2", Settings.Get("weighting"));
-            double a = SPL(WeightingFilter.A, 0, tone);
-            Assert.True(a < c && c < none);
-            Assert.Equal(none, MeterCalc.MaxSPL);
+            double a = SPL(WeightingFilter.A, 0, low);
+            Assert.InRange(a, lowNone - 20, lowNone - 18);
+            Assert.InRange(c, lowNone - 1, lowNone);
             Assert.Equal(a, MeterCalc.SPL[0]);
             Assert.Equal(c, MeterCalc.SPL[1]);
 

@@ -24,8 +24,8 @@ namespace audiotools.tests
             Processor.Start();
             Wav.WaitFor(() => calls >= 3);
             Assert.True(XnaAudioInput.Current.IsRecording);
-            Assert.InRange(MeterCalc.CurrentPeak, 10 * Math.Log10(0.5) - 0.05, 10 * Math.Log10(0.5) + 0.01);
-            Assert.InRange(MeterCalc.CurrentRMS, 10 * Math.Log10(0.5 / Math.Sqrt(2)) - 0.05, 10 * Math.Log10(0.5 / Math.Sqrt(2)) + 0.05);
+            Assert.InRange(MeterCalc.CurrentPeak, 20 * Math.Log10(0.5) - 0.1, 20 * Math.Log10(0.5) + 0.02);
+            Assert.InRange(MeterCalc.CurrentRMS, 20 * Math.Log10(0.5 / Math.Sqrt(2)) - 0.1, 20 * Math.Log10(0.5 / Math.Sqrt(2)) + 0.1);
 
             Processor.FreezeRendering();
             Thread.Sleep(150);

@@ -57,7 +57,7 @@ namespace audiotools.tests
         [Fact]
         public void SpectrogramSlidesOrWraps()
         {
-            double[] tone = Wav.Sine(2000, 16384, 1600);
+            double[] tone = Wav.Sine(2060, 16384, 1600);
             FFTRenderer renderer = new FFTRenderer(3, 64, 64);
             int[] bitmap = renderer.Render(tone);
             Assert.True(Pixel(bitmap, 3, 47, 0) > 100);

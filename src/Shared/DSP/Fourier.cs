@@ -50,14 +50,16 @@ namespace audiotools
         }
 
         /// <summary>
-        /// Returns the magnitudes |X_k| / N of the first N / 2 bins, N being the
-        /// samples' length made up to a power of two with zeros; bin k lies at k * fs / N.
+        /// Returns the magnitudes |X_k| / L of the first N / 2 bins, L being the
+        /// samples' length and N that length made up with zeros to 16384, or to the
+        /// next power of two where the samples are longer; bin k lies at k * fs / N,
+        /// about 1 Hz apart at 16 kHz, as the callers read them.
         /// </summary>
         /// <param name="samples">The series to transform.</param>
-        /// <param name="dc">The DC term, X_0 / N.</param>
+        /// <param name="dc">The DC term, X_0 / L.</param>
         public static double[] ComputeFFTPolarMag(double[] samples, out double dc)
         {
-            int n = 1;
+            int n = 16384;
             while (n < samples.Length)
             {
                 n <<= 1;
@@ -71,9 +73,9 @@ namespace audiotools
             double[] magnitudes = Allocator.CreateBuffer(n / 2);
             for (int k = 0; k < magnitudes.Length; k++)
             {
-                magnitudes[k] = Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / n;
+                magnitudes[k] = Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / samples.Length;
             }
-            dc = re[0] / n;
+            dc = re[0] / samples.Length;
             return magnitudes;
         }
     }

@@ -107,7 +107,7 @@ namespace audiotools
             }
             if(mean)
                 ret = Math.Sqrt(ret / buffer.Length);
-            double final = 10 * Math.Log10(ret / 32768);
+            double final = 20 * Math.Log10(ret / 32768);
             ret = final;
             if(mean) {
                 Array.Copy(rmsValues, 0, rmsValues, 1, rmsValues.Length - 1);
