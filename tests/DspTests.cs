@@ -32,7 +32,8 @@ namespace audiotools.tests
             double[] tone = FFT.GetSmoothedFFT(Wav.Sine(1000, 16384, 1600));
             Assert.Equal(FFT.GetFFT(Wav.Sine(1000, 16384, 1600)), tone);
             double[] after = FFT.GetSmoothedFFT(new double[1600]);
-            Assert.Equal(tone[1024] * 0.333 / 1.333, after[1024], 7);
+            double factor = 0.333f;
+            Assert.Equal(tone[1024] * factor / (1 + factor), after[1024], 9);
         }
 
         [Fact]
