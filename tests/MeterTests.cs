@@ -33,12 +33,15 @@ namespace audiotools.tests
             double c = SPL(WeightingFilter.C, 0, low);
             Assert.Equal("2", Settings.Get("weighting"));
             double a = SPL(WeightingFilter.A, 0, low);
-            Assert.InRange(a, lowNone - 20, lowNone - 18);
-            Assert.InRange(c, lowNone - 1, lowNone);
+            Assert.InRange(a, lowNone - 19.3, lowNone - 18.9);
+            Assert.InRange(c, lowNone - 0.5, lowNone - 0.2);
             Assert.Equal(a, MeterCalc.SPL[0]);
             Assert.Equal(c, MeterCalc.SPL[1]);
 
             Assert.Equal(0, SPL(WeightingFilter.None, -200, tone));
+            Assert.Equal(0, SPL(WeightingFilter.None, 0, new double[1600]));
+            Assert.Equal(-96, MeterCalc.CurrentPeak);
+            Assert.Equal(-96, MeterCalc.CurrentRMS);
             Assert.Equal(120, SPL(WeightingFilter.None, 30, Wav.Sine(440, 32767 * 8, 1600)));
         }
 

@@ -27,17 +27,17 @@ namespace audiotools {
                     return;
                 case WeightingFilter.A:
                     for (n = 0; n < samples; n++) {
-                        double nn = n * n, nnnn = nn * nn;
+                        double hz = n * 8000.0 / samples, nn = hz * hz, nnnn = nn * nn;
                         double rd = (1.87374676e+08 * nnnn) / ((nn + 424.36) * Math.Sqrt((nn + 11599.29) * (nn + 544496.411)) * (nn + 1.48840000e+08));
                         factors[n] = rd;
                     }
                     return;
                 case WeightingFilter.C:
                     for (n = 0; n < samples; n++) {
-                        double nn = n * n;
+                        double hz = n * 8000.0 / samples, nn = hz * hz;
                         double low = nn + 424.36, high = nn + 1.48840000e+08;
                         double rd = 2.247127098e+16 * nn * nn / (low * low * high * high);
-                        factors[n] = rd;
+                        factors[n] = Math.Sqrt(rd);
                     }
                     return;
                 default:

@@ -26,7 +26,7 @@ namespace audiotools
         private static double P0 = 0.000002;
 
         static double[] splValues, peakValues, rmsValues;
-        static double maxSpl, maxPeak, maxRms;
+        static double maxSpl, maxPeak = -96, maxRms = -96;
         static double avgSpl, tavgSpl;
 
         static EventHandler splReady;
@@ -107,7 +107,7 @@ namespace audiotools
             }
             if(mean)
                 ret = Math.Sqrt(ret / buffer.Length);
-            double final = 20 * Math.Log10(ret / 32768);
+            double final = ret > 0 ? 20 * Math.Log10(ret / 32768) : -96;
             ret = final;
             if(mean) {
                 Array.Copy(rmsValues, 0, rmsValues, 1, rmsValues.Length - 1);
