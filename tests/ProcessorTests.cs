@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -39,6 +40,33 @@ namespace audiotools.tests
             Processor.Stop();
             Assert.False(XnaAudioInput.Current.IsRecording);
             Assert.Throws<InvalidOperationException>(() => Processor.AddEvaluationJob(job));
+        }
+
+        [Fact]
+        public void JobsAddedWhileTheJobsRunTakeTheNextBuffers()
+        {
+            Wav.Tone(440, 16384, 2);
+            Processor.Initialize(null, new Pipeline(16000, 100));
+            int rendered = 0, evaluated = 0;
+            RenderingJob wave = new RenderingJob(new WaveRenderer(456, 480), (s, e) => Interlocked.Increment(ref rendered));
+            EvaluationJob note = new EvaluationJob(new NoteDetectionEvaluator(), (s, e) => Interlocked.Increment(ref evaluated));
+            wave.Visible = note.Visible = true;
+            RenderingJob renderAdder = new RenderingJob(new WaveRenderer(456, 480), (s, e) =>
+            {
+                if (!Processor.RenderingJobs.Contains(wave)) Processor.AddRenderingJob(wave);
+            });
+            EvaluationJob evalAdder = new EvaluationJob(null, (s, e) =>
+            {
+                if (!Processor.EvaluationJobs.Contains(note)) Processor.AddEvaluationJob(note);
+            });
+            renderAdder.Visible = evalAdder.Visible = true;
+            Processor.AddRenderingJob(renderAdder);
+            Processor.AddEvaluationJob(evalAdder);
+
+            Processor.Start();
+            Wav.WaitFor(() => rendered >= 2 && evaluated >= 2);
+            Processor.Stop();
+            Assert.True(rendered >= 2 && evaluated >= 2);
         }
 
         [Fact]

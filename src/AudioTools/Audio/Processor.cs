@@ -88,12 +88,15 @@ namespace audiotools
 
 		private static void AddBuffer(double[] buffer)
 		{
-			if (buffers.Count > maxBuffers)
+			lock (buffers)
 			{
-				Allocator.ReclaimBuffer(buffer);
-				return;
+				if (buffers.Count > maxBuffers)
+				{
+					Allocator.ReclaimBuffer(buffer);
+					return;
+				}
+				buffers.Enqueue(buffer);
 			}
-			buffers.Enqueue(buffer);
 			RunThread();
 		}
 
@@ -164,10 +167,14 @@ namespace audiotools
 			{
 				autoReset.WaitOne();
 
-				if (buffers.Count == 0)
-					continue;
+				double[] buffer;
+				lock (buffers)
+				{
+					if (buffers.Count == 0)
+						continue;
 
-				double[] buffer = buffers.Dequeue();
+					buffer = buffers.Dequeue();
+				}
 				if (buffer == null)
 					continue;
 
@@ -188,8 +195,9 @@ namespace audiotools
 
 				Allocator.ReclaimBuffer(workbuffer);
 
-				if (buffers.Count == 0)
-					autoReset.Reset();
+				lock (buffers)
+					if (buffers.Count == 0)
+						autoReset.Reset();
 			}
 		}
 		
@@ -209,14 +217,14 @@ namespace audiotools
 		{
 			if (renderJobs.Contains(job))
 				throw new InvalidOperationException("This job is already on the list.");
-			renderJobs.Add(job);
+			renderJobs = new List<RenderingJob>(renderJobs) { job };
 		}
 
 		public static void AddEvaluationJob(EvaluationJob job)
 		{
 			if (evalJobs.Contains(job))
 				throw new InvalidOperationException("This job is already on the list.");
-			evalJobs.Add(job);
+			evalJobs = new List<EvaluationJob>(evalJobs) { job };
 		}
 
 		public static void FreezeRendering()
