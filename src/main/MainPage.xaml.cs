@@ -584,10 +584,12 @@ namespace audiotools
 
         private void setMeterType(object sender, MouseButtonEventArgs e)
         {
+            startMeterRegistering = false;
             if (startMeterScaling)
             {
-                startMeterRegistering = false;
                 startMeterScaling = false;
+
+                MeterCalc.SaveScales();
             }
         }
 
@@ -665,9 +667,9 @@ namespace audiotools
 
         private void fftMouseUp(object sender, MouseButtonEventArgs e)
         {
+            startFftRegistering = false;
             if (startFftScaling)
             {
-                startFftRegistering = false;
                 startFftScaling = false;
             }
 
