@@ -23,7 +23,7 @@ namespace audiotools.tests
             double[] output = new Pipeline(16000, 100).Preprocess(ramp, 8000);
             Assert.Equal(1600, output.Length);
             for (int n = 0; n < output.Length; n += 97)
-                Assert.Equal(n * 799.0 / 1600.0, output[n], 9);
+                Assert.Equal(n * 799.0 / 1599.0, output[n], 9);
         }
 
         [Fact]

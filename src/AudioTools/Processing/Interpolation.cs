@@ -40,10 +40,9 @@ namespace audiotools
 			T interpolator = Invocation.Instance<T>();
 			double[] output = Allocator.CreateBuffer(length);
 			int valEnd = input.Length - 1;
-			double iter = (double)valEnd / (double)length;
 			for (int n = 0; n < length; n++)
 			{
-				double idx = n * iter;
+				double idx = (double)n * valEnd / (length - 1);
 
 				int idx0 = (int)Math.Floor(idx);
 				int idx1 = (int)Math.Ceiling(idx);
