@@ -101,7 +101,7 @@ namespace audiotools.tests
             Assert.Equal(2.5, new LinearInterpolator().Interpolate(0, 10, 0.25));
             Assert.Equal(1.5625, new CubicInterpolator().Interpolate(0, 10, 0.25));
             Assert.Equal(5, new CubicInterpolator().Interpolate(0, 10, 0.5));
-            Assert.Same(Invocation.Instance<CubicInterpolator>(), Invocation.Instance<CubicInterpolator>());
+            Assert.Same(Singleton.Instance<CubicInterpolator>(), Singleton.Instance<CubicInterpolator>());
         }
 
         [Fact]

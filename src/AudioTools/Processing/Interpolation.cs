@@ -37,7 +37,7 @@ namespace audiotools
 			if (length == input.Length)
 				return input;
 
-			T interpolator = Invocation.Instance<T>();
+			T interpolator = Singleton.Instance<T>();
 			double[] output = Allocator.CreateBuffer(length);
 			int valEnd = input.Length - 1;
 			for (int n = 0; n < length; n++)

@@ -3,7 +3,7 @@ namespace audiotools
 	/// <summary>
 	/// Hands out one shared instance of a type, made on first use.
 	/// </summary>
-	public static class Invocation
+	public static class Singleton
 	{
 		private static class Shared<T>
 			where T : class, new()
