@@ -5,14 +5,14 @@ namespace audiotools
 	public class Lazy<T>
 		where T : class, new()
 	{
-		private object clock;
+		private object instanceLock;
 		private T instance;
 		public T Instance
 		{
 			get
 			{
 				if (instance == null)
-					lock (clock)
+					lock (instanceLock)
 					{
 						if (instance == null)
 							instance = new T();
@@ -22,6 +22,6 @@ namespace audiotools
 		}
 
 		public Lazy()
-		{ clock = new object(); instance = null; }
+		{ instanceLock = new object(); instance = null; }
 	}
 }
