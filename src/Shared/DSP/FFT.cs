@@ -33,18 +33,18 @@ namespace audiotools
         public static double[] GetFFT(double[] samples)
         {
             // Grab a polar representation of the fourier output
-            double[] _samples = Allocator.CreateBuffer(samples.Length);
+            double[] scaled = Allocator.CreateBuffer(samples.Length);
 
             for (int i = 0; i < samples.Length; i++)
             {
-                _samples[i] = (double)samples[i] / 32768.0;
+                scaled[i] = (double)samples[i] / 32768.0;
             }
 
-            double phasezero;
-            double[] fourier = Fourier.ComputeFFTPolarMag(_samples, out phasezero);
+            double dc;
+            double[] fourier = Fourier.ComputeFFTPolarMag(scaled, out dc);
 
-            Allocator.ReclaimBuffer(_samples);
-            _samples = null;
+            Allocator.ReclaimBuffer(scaled);
+            scaled = null;
 
             return fourier;
         }

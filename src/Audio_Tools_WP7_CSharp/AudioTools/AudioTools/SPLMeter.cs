@@ -103,22 +103,22 @@ namespace audiotools {
             }
         }
 
-        public void Process(double[] smp, double time) {
+        public void Process(double[] samples, double time) {
             double sum = 0;
-            double fFreq;
-            double[] spectrum = Fourier.ComputeFFTPolarMag(smp, out fFreq);
-            double[] fl = Weighting.Current.GetWeighted(this.filter, spectrum);
+            double dc;
+            double[] spectrum = Fourier.ComputeFFTPolarMag(samples, out dc);
+            double[] weighted = Weighting.Current.GetWeighted(this.filter, spectrum);
             Allocator.ReclaimBuffer(spectrum);
-            int length = fl.Length;
+            int length = weighted.Length;
             for (int i = 0; i < length; i++) {
-            	double v = Math.Abs(fl[i]);
+            	double v = Math.Abs(weighted[i]);
             	sum += v * v;
             }
             sum = sum / (32768.0 * 32768.0);
             sum *= 2.0 / ((double)length * time);
 
             this._Value = 10.0 * Math.Log10(sum / 0.000204) + 90.30899871 + calibration;
-            Allocator.ReclaimBuffer(fl);
+            Allocator.ReclaimBuffer(weighted);
         }
 
         private ProperSPLMeter() {
