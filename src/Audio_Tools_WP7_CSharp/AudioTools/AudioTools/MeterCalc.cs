@@ -76,27 +76,27 @@ namespace audiotools
         internal static void SPLMeter(double[] buffer) {
             double spl = 0;
             CompressScale(MeterType.SPL, splComp);
-            ProperSPLMeter p_spl_m = ProperSPLMeter.Current;
-            p_spl_m.Process(buffer, 0.1);
-            spl = p_spl_m.Value;
+            ProperSPLMeter meter = ProperSPLMeter.Current;
+            meter.Process(buffer, 0.1);
+            spl = meter.Value;
             if(spl > 120)
                 spl = 120;
             Array.Copy(splValues, 0, splValues, 1, splValues.Length - 1);
             splValues[0] = spl > 0 ? spl : 0;
-            int c_spl_v = splValues.Length;
-            double avg_spl_t = 0;
-            for(int i = 0; i < c_spl_v; i++) {
-                avg_spl_t += splValues[i];
+            int count = splValues.Length;
+            double sum = 0;
+            for(int i = 0; i < count; i++) {
+                sum += splValues[i];
             }
-            avgSpl = avg_spl_t / (double)c_spl_v;
+            avgSpl = sum / count;
             if(spl > maxSpl) {
                 maxSpl = spl;
             }
         }
         internal static void PeakMeter(double[] buffer, bool mean) {
             double ret = 0;
-            double calibration = mean ? rmsComp : peakComp;
-            CompressScale(mean ? MeterType.RMS : MeterType.Peak, calibration);
+            double compression = mean ? rmsComp : peakComp;
+            CompressScale(mean ? MeterType.RMS : MeterType.Peak, compression);
             for(int i = 0; i < buffer.Length; i++) {
                 if(mean) {
                     ret += buffer[i] * buffer[i];
@@ -107,8 +107,7 @@ namespace audiotools
             }
             if(mean)
                 ret = Math.Sqrt(ret / buffer.Length);
-            double final = ret > 0 ? 20 * Math.Log10(ret / 32768) : -96;
-            ret = final;
+            ret = ret > 0 ? 20 * Math.Log10(ret / 32768) : -96;
             if(mean) {
                 Array.Copy(rmsValues, 0, rmsValues, 1, rmsValues.Length - 1);
                 rmsValues[0] = ret;
