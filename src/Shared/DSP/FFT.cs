@@ -37,7 +37,7 @@ namespace audiotools
 
             for (int i = 0; i < samples.Length; i++)
             {
-                scaled[i] = (double)samples[i] / 32768.0;
+                scaled[i] = samples[i] / 32768.0;
             }
 
             double dc;
@@ -106,14 +106,14 @@ namespace audiotools
             // Find the fundamental frequency by iterating over the output
             double max = 0;
             double index = 0;
-            double lambda = (16000.0 / (double)freq.Length);
+            double lambda = (16000.0 / freq.Length);
 
             for (int i = 0; i < freq.Length; i++)
             {
                 if (freq[i] > max)
                 {
                     max = freq[i];
-                    index = (double)i;
+                    index = i;
                 }
             }
 

@@ -39,7 +39,7 @@ namespace audiotools
 
         static double[] Triangular(int length)
         {
-            double len = (double)length;
+            double len = length;
             double[] factors = new double[length];
 
             for (int i = 0; i < length; i++)
@@ -52,7 +52,7 @@ namespace audiotools
 
         static double[] Hann(int length)
         {
-            double len = (double)length;
+            double len = length;
             double[] factors = new double[length];
 
             for (int i = 0; i < length; i++)
@@ -65,7 +65,7 @@ namespace audiotools
 
         static double[] Hamming(int length)
         {
-            double len = (double)length;
+            double len = length;
             double[] factors = new double[length];
 
             for (int i = 0; i < length; i++)
@@ -83,7 +83,7 @@ namespace audiotools
 
         static double[] Lanczos(int length)
         {
-            double len = (double)length;
+            double len = length;
             double[] factors = new double[length];
 
             for (int i = 0; i < length; i++)
@@ -96,7 +96,7 @@ namespace audiotools
 
         static double[] Gaussian(int length)
         {
-            double len = (double)length;
+            double len = length;
             double[] factors = new double[length];
             double factor = 0.5;
 
@@ -110,7 +110,7 @@ namespace audiotools
 
         static double[] BarlettHann(int length)
         {
-            double len = (double)length;
+            double len = length;
             double[] factors = new double[length];
             double a0 = 0.62;
             double a1 = 0.48;
@@ -118,7 +118,7 @@ namespace audiotools
 
             for (int i = 0; i < length; i++)
             {
-                factors[i] = a0 - a1 * Math.Abs((double)(i / (len - 1.0) - 0.5)) -
+                factors[i] = a0 - a1 * Math.Abs(i / (len - 1.0) - 0.5) -
                     a2 * Math.Cos(Math.PI * 2 * i / (len - 1.0));
             }
 

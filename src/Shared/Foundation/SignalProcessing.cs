@@ -12,7 +12,7 @@ namespace audiotools
 
             for (int i = 0; i < buffer.Length; i++)
             {
-                normalized = (double)i / (double)buffer.Length;
+                normalized = (double)i / buffer.Length;
 
                 buffer[i] = (1.5 + 1.9 * Math.Sin(1.766647376 * Math.Pow(normalized * normalized, 0.25) - 0.1570796327)) * 15 * 256;
             }

@@ -33,7 +33,7 @@ namespace audiotools{
         public override void Process(double[] f) {
             for(int i = 0, n = f.Length; i < n; i++) {
                 double mod_f = f[i] / cutoff;
-                mod_f = (mod_f - (double)Math.Floor(mod_f)) * cutoff;
+                mod_f = (mod_f - Math.Floor(mod_f)) * cutoff;
                 f[i] -= prev;
                 prev = mod_f;
             }

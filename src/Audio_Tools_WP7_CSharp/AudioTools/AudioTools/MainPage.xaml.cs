@@ -199,7 +199,7 @@ namespace audiotools
             {
                 redpart = transposed[i];
                 if (redpart < 4) redpart = 4;
-                meterRects[i].Height = (double)redpart;
+                meterRects[i].Height = redpart;
                 if (values[i] > peak) peak = values[i];
             }
             // update current and peak levels
@@ -801,7 +801,7 @@ namespace audiotools
             {
                 redpart = transposed[i];
                 if (redpart < 4) redpart = 4;
-                meterRects[i].Height = (double)redpart;
+                meterRects[i].Height = redpart;
                 if (values[i] > peak) peak = values[i];
 
             }
@@ -828,7 +828,7 @@ namespace audiotools
             double loc = (FFT.fund / 8000.0) * 440.0;
             if (fftRenderer.Logarithmic) 
             {
-                double f8k= (double)LookupTables.InvFrequencyLog8KHz[(int)FFT.fund];
+                double f8k= LookupTables.InvFrequencyLog8KHz[(int)FFT.fund];
                 loc = (f8k / 8000.0) * 440.0;
             }
             

@@ -115,7 +115,7 @@ namespace audiotools {
             	sum += v * v;
             }
             sum = sum / (32768.0 * 32768.0);
-            sum *= 2.0 / ((double)length * time);
+            sum *= 2.0 / (length * time);
 
             this._Value = 10.0 * Math.Log10(sum / 0.000204) + 90.30899871 + calibration;
             Allocator.ReclaimBuffer(weighted);

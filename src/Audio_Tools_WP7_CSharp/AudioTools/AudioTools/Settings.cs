@@ -18,7 +18,7 @@ namespace audiotools {
                 } else {
                     fs = f.OpenFile("settings.ini", FileMode.Open);
                 }
-                return fs as Stream;
+                return fs;
             } catch {
                 return null;
             }
