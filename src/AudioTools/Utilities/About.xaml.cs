@@ -22,11 +22,11 @@ namespace audiotools
 			{
 				HyperlinkButton btn = (HyperlinkButton)sender;
 				EmailComposeTask composer = new EmailComposeTask();
-				if (((FrameworkElement)sender).Tag is string)
+				if (btn.Tag is string)
 				{
-					composer.Subject = (string)((FrameworkElement)sender).Tag;
+					composer.Subject = (string)btn.Tag;
 				}
-				composer.To = ((ContentControl)sender).Content as string;
+				composer.To = btn.Content as string;
 				composer.Show();
 			}
 		}
@@ -36,9 +36,9 @@ namespace audiotools
 			if (sender != null)
 			{
 				HyperlinkButton btn = (HyperlinkButton)sender;
-				WebBrowserTask composer = new WebBrowserTask();
-				composer.Uri = new Uri(((ContentControl)sender).Content as string, UriKind.Absolute);
-				composer.Show();
+				WebBrowserTask browser = new WebBrowserTask();
+				browser.Uri = new Uri(btn.Content as string, UriKind.Absolute);
+				browser.Show();
 			}
 		}
 	}
