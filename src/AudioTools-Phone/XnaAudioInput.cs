@@ -48,7 +48,7 @@ namespace audiotools
 
         #endregion
 
-        double[] _GetSamples()
+        double[] GetSamples()
         {
             int rd = mike.GetData(buf);
             if (rd != bufferSize) return null;
@@ -66,7 +66,7 @@ namespace audiotools
 
         void mike_BufferReady(object sender, EventArgs e)
         {
-            RaiseSampleEvent(_GetSamples());
+            RaiseSampleEvent(GetSamples());
         }
 
         static Lazy<XnaAudioInput> current = new Lazy<XnaAudioInput>();

@@ -108,7 +108,7 @@ namespace audiotools
             return factors;
         }
 
-        static double[] BarlettHann(int length)
+        static double[] BartlettHann(int length)
         {
             double len = length;
             double[] factors = new double[length];
@@ -207,7 +207,7 @@ namespace audiotools
             functions.Add(new FunctionDefinition("Hamming", new WindowingFunction(Hamming)));
             functions.Add(new FunctionDefinition("Lanczos", new WindowingFunction(Lanczos)));
             functions.Add(new FunctionDefinition("Gaussian", new WindowingFunction(Gaussian)));
-            functions.Add(new FunctionDefinition("Bartlett-Hann", new WindowingFunction(BarlettHann)));
+            functions.Add(new FunctionDefinition("Bartlett-Hann", new WindowingFunction(BartlettHann)));
 
             currentFunction = Settings.GetInt("windowfunction");
             if (currentFunction < 0)
