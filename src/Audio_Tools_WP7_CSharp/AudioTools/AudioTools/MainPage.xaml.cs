@@ -342,8 +342,6 @@ namespace audiotools
 
             wasProcessing = false;
 
-            PhoneApplicationService phoneService = PhoneApplicationService.Current;
-
             Loaded += scavengeResources;
 
             pivotControl.LoadingPivotItem += new EventHandler<PivotItemEventArgs>((object sender, PivotItemEventArgs e) => 
